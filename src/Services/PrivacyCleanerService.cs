@@ -1,3 +1,5 @@
+using System.IO;
+
 namespace PCOptimizer.Services;
 
 /// <summary>브라우저 데이터 항목 (크기 + 파일 경로 목록)</summary>

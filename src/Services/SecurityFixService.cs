@@ -17,7 +17,7 @@ namespace PCOptimizer.Services
             // Items that already pass are never offered a fix. Keys missing from this list, such
             // as "signatures" and "ports", return false even though GetFixLabel has labels for
             // them.
-            if (item.Status == SecurityCheckStatus.Pass) return false;
+            if (item.Status == SecurityStatus.Safe) return false;
             return item.Key switch
             {
                 "defender" => true,
@@ -303,7 +303,7 @@ namespace PCOptimizer.Services
             }
         }
 
-        private static (int code, string output) RunCmd(string exe, string args)
+        internal static (int code, string output) RunCmd(string exe, string args)
         {
             var psi = new ProcessStartInfo(exe, args)
             {

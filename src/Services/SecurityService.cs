@@ -510,7 +510,7 @@ public static class SecurityService
         return item;
     }
 
-    private static string ExtractExePath(string command)
+    internal static string ExtractExePath(string command)
     {
         if (string.IsNullOrEmpty(command)) return "";
         // "C:\path\to\file.exe" args 형태 또는 C:\path\to\file.exe args 형태

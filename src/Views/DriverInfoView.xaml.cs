@@ -142,7 +142,7 @@ public partial class DriverInfoView : UserControl
             });
             infoStack.Children.Add(new TextBlock
             {
-                Text = $"{d.Manufacturer}  ·  v{d.DriverVersion}  ��  {d.DriverDate}",
+                Text = $"{d.Manufacturer}  ·  v{d.DriverVersion}  ·  {d.DriverDate}",
                 FontFamily = new FontFamily("맑은 고딕"),
                 FontSize = 11,
                 Foreground = (Brush)FindResource("TextSecondary"),

@@ -47,7 +47,7 @@ public partial class ProcessView : UserControl
             ApplyFilter();
 
             int total = processes.Count;
-            // Counts only Safe entries, so processes with any other non-Required classification
+            // Counts only Safe entries, so processes with any other non-Essential classification
             // are selectable for ending but not included in this figure.
             int safe = processes.Count(p => p.Classification == ProcessClassification.Safe);
 
@@ -96,7 +96,7 @@ public partial class ProcessView : UserControl
         try
         {
             var selected = ProcessList.SelectedItems.Cast<ProcessDisplay>()
-                .Where(p => p.Classification != ProcessClassification.Required).ToList();
+                .Where(p => p.Classification != ProcessClassification.Essential).ToList();
             long totalMemory = selected.Sum(p => p.MemoryBytes);
 
             EstimateText.Text = selected.Count > 0
@@ -112,12 +112,12 @@ public partial class ProcessView : UserControl
         try
         {
             selected = ProcessList.SelectedItems.Cast<ProcessDisplay>()
-                .Where(p => p.Classification != ProcessClassification.Required)
+                .Where(p => p.Classification != ProcessClassification.Essential)
                 .Select(p => p.Pid).ToList();
         }
         catch { return; }
 
-        // An empty list here also covers a selection made up only of Required processes.
+        // An empty list here also covers a selection made up only of Essential processes.
         if (selected.Count == 0)
         {
             MessageBox.Show("종료할 프로세스를 선택하세요.", "알림", MessageBoxButton.OK, MessageBoxImage.Information);
