@@ -86,7 +86,7 @@ public static class NetworkMonitorService
 
     /// <summary>여러 호스트 핑</summary>
     public static List<Models.PingResult> PingMultiple() =>
-        new[] { "8.8.8.8", "1.1.1.1", "google.com", "naver.com" }
+        SettingsService.Current.PingHosts
             .Select(DoPing).ToList();
 
     /// <summary>활성 연결 수</summary>
