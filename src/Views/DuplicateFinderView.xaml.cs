@@ -25,12 +25,13 @@ public partial class DuplicateFinderView : UserControl
         InitializeComponent();
         // The drive list is filled on Loaded, not in the constructor. Every load clears the list
         // and builds it again, so entries are not repeated.
-        Loaded += (_, _) => PopulateDrives();
+        Loaded += (_, _) => PopulateDrives(DriveCombo);
     }
 
-    private void PopulateDrives()
+    /// <summary>Also fills LargeFileScannerView's drive list.</summary>
+    internal static void PopulateDrives(ComboBox driveCombo)
     {
-        DriveCombo.Items.Clear();
+        driveCombo.Items.Clear();
         // Only fixed drives that are ready are offered. TotalSize would throw on a drive that is
         // not ready.
         foreach (var d in DriveInfo.GetDrives().Where(d => d.IsReady && d.DriveType == DriveType.Fixed))
@@ -40,10 +41,10 @@ public partial class DuplicateFinderView : UserControl
                 Content = $"{d.Name} ({FormatHelper.FormatBytes(d.TotalSize)})",
                 Tag = d.RootDirectory.FullName
             };
-            DriveCombo.Items.Add(item);
+            driveCombo.Items.Add(item);
         }
         // Select the first drive so that a scan with an empty path box has a root to use.
-        if (DriveCombo.Items.Count > 0) DriveCombo.SelectedIndex = 0;
+        if (driveCombo.Items.Count > 0) driveCombo.SelectedIndex = 0;
     }
 
     private async void ScanBtn_Click(object sender, RoutedEventArgs e)
