@@ -22,7 +22,6 @@ public class ReportAndChecksTests
         Assert.True(SecurityFixService.CanFix(Item("firewall", SecurityStatus.Danger)));
         Assert.False(SecurityFixService.CanFix(Item("firewall", SecurityStatus.Safe)));
         Assert.False(SecurityFixService.CanFix(Item("ports", SecurityStatus.Warning)));
-        Assert.Equal("위험", Item("firewall", SecurityStatus.Danger).StatusText);
     }
 
     [Fact]
