@@ -33,7 +33,6 @@ public sealed class TempEnvironment : IDisposable
     }
 
     public string Tmp => Environment.GetEnvironmentVariable("TMPDIR")!;
-    public string Home => Environment.GetEnvironmentVariable("HOME")!;
 
     /// <summary>Writes a file of the given bytes, creating its folder.</summary>
     public string WriteFile(string relativePath, byte[] content, DateTime? modified = null)
