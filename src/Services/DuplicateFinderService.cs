@@ -149,25 +149,17 @@ public static class DuplicateFinderService
         using var stream = File.OpenRead(filePath);
         var fileSize = stream.Length;
 
-        // Above 10 MiB (10,485,760 bytes), only three 8 KiB pieces are hashed: the start, the
-        // middle and the end. These pieces alone decide equality for large files.
+        // Above 10 MiB (10,485,760 bytes), the file is hashed 8 KiB at a time from start to end,
+        // so every byte decides equality for large files too.
         if (fileSize > 10L * 1024 * 1024)
         {
             using var md5 = MD5.Create();
             var chunk = new byte[8192];
 
-            int read = stream.Read(chunk, 0, chunk.Length);
-            md5.TransformBlock(chunk, 0, read, chunk, 0);
-
-            stream.Seek(fileSize / 2, SeekOrigin.Begin);
-            read = stream.Read(chunk, 0, chunk.Length);
-            md5.TransformBlock(chunk, 0, read, chunk, 0);
-
-            // Math.Min keeps the seek from going before the start. Here fileSize always exceeds 10
-            // MiB, so the offset is −8192.
-            stream.Seek(-Math.Min(8192, fileSize), SeekOrigin.End);
-            read = stream.Read(chunk, 0, chunk.Length);
-            md5.TransformFinalBlock(chunk, 0, read);
+            int read;
+            while ((read = stream.Read(chunk, 0, chunk.Length)) > 0)
+                md5.TransformBlock(chunk, 0, read, chunk, 0);
+            md5.TransformFinalBlock(chunk, 0, 0);
 
             return Convert.ToHexString(md5.Hash!);
         }

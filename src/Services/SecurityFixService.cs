@@ -196,8 +196,8 @@ namespace PCOptimizer.Services
 
         private static (bool, string) FixSuspiciousProcesses()
         {
-            // Matching is a case-insensitive substring test, so any process name containing
-            // "quasar", for example, is killed.
+            // Matching compares whole process names, case-insensitively, so "quasar" is killed but
+            // a program whose name only contains it is left alone.
             var suspicious = new System.Collections.Generic.HashSet<string>(StringComparer.OrdinalIgnoreCase)
             {
                 "cryptominer", "xmrig", "minerd", "minergate", "coinhive", "kryptex", "nicehash",
@@ -215,7 +215,7 @@ namespace PCOptimizer.Services
                 {
                     var name = proc.ProcessName.ToLower();
                     foreach (var s in suspicious)
-                        if (name.Contains(s, StringComparison.OrdinalIgnoreCase))
+                        if (name.Equals(s, StringComparison.OrdinalIgnoreCase))
                         {
                             // The name is read before Kill because ProcessName cannot be read once
                             // the process has exited.

@@ -370,8 +370,8 @@ public static class SecurityService
         var item = new SecurityCheckItem { Key = "processes", Category = "프로세스 보호", Title = "의심 프로세스 탐지", Icon = "process" };
         try
         {
-            // Matching is a substring test. For example, "poison" flags any process whose name
-            // contains it.
+            // Matching compares whole process names. For example, "poison" flags a process of that
+            // name, not every process whose name contains it.
             var patterns = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
             {
                 "cryptominer", "xmrig", "minerd", "minergate", "coinhive", "kryptex",
@@ -390,7 +390,7 @@ public static class SecurityService
                     var name = proc.ProcessName.ToLower();
                     foreach (var pattern in patterns)
                     {
-                        if (name.Contains(pattern, StringComparison.OrdinalIgnoreCase))
+                        if (name.Equals(pattern, StringComparison.OrdinalIgnoreCase))
                         {
                             suspiciousNames.Add($"{proc.ProcessName} (PID: {proc.Id})");
                             // break records a process at most once per pattern list. The same
@@ -764,9 +764,9 @@ public static class SecurityService
                 {
                     var output = proc.StandardOutput.ReadToEnd();
                     proc.WaitForExit(3000);
-                    // Guest counts as enabled only when the output contains "Yes" and nowhere
-                    // contains "No". This relies on the English wording of the net output.
-                    bGuestEnabled = output.Contains("Yes") && !output.Contains("No");
+                    // Guest counts as enabled when the "Account active" line says "Yes". This
+                    // relies on the English wording of the net output.
+                    bGuestEnabled = output.Split('\n').Any(l => l.StartsWith("Account active") && l.Contains("Yes"));
                 }
             }
             catch { }

@@ -35,7 +35,7 @@ public class FileToolsTests
     }
 
     [Fact]
-    public void DuplicateFinder_LeavesOutSmallFiles_AndCancelledScanGivesNothing()
+    public void DuplicateFinder_LeavesOutSmallAndDifferingLargeFiles_AndCancelledScanGivesNothing()
     {
         using var env = new TempEnvironment();
         var root = Path.Combine(env.Root, "dup");
@@ -43,6 +43,11 @@ public class FileToolsTests
         env.WriteFile("dup/small2.txt", Bytes(100, 7));
         env.WriteFile("dup/big1.bin", Bytes(2048, 3));
         env.WriteFile("dup/big2.bin", Bytes(2048, 3));
+        // Over 10 MiB, alike at the start, middle and end but not at 1 MiB.
+        var video = Bytes(10 * 1024 * 1024 + 65536, 5);
+        env.WriteFile("dup/video1.mkv", video);
+        video[1024 * 1024] = 6;
+        env.WriteFile("dup/video2.mkv", video);
 
         var groups = DuplicateFinderService.Scan(root, 1024, CancellationToken.None);
         Assert.Equal(2048, Assert.Single(groups).FileSize);

@@ -62,7 +62,7 @@ public class ProcessTests
         finally { SystemInfoService.OptimizationBonus = 0; }
     }
 
-    /// <summary>SecurityFixService ends every process whose name holds one of these.</summary>
+    /// <summary>SecurityFixService ends every process whose name is one of these.</summary>
     private static readonly string[] SuspiciousPatterns =
     {
         "cryptominer", "xmrig", "minerd", "minergate", "coinhive", "kryptex", "nicehash", "keylogger", "hookexe",
@@ -74,20 +74,25 @@ public class ProcessTests
     {
         using var env = new TempEnvironment();
         var miner = env.StartNamed("xmrig");
+        // A name that only holds a listed word is no threat.
+        var game = env.StartNamed("warzonegame");
 
         var item = SecurityService.CheckSuspiciousProcesses();
         Assert.Equal(SecurityStatus.Danger, item.Status);
         Assert.Contains($"xmrig (PID: {miner.Id})", item.Detail);
+        Assert.DoesNotContain("warzonegame", item.Detail);
         Assert.True(SecurityFixService.CanFix(item));
 
         // The fix ends every matching process on the machine, so it runs only when ours is the only one.
         var others = Process.GetProcesses().Where(p => p.Id != miner.Id &&
-            SuspiciousPatterns.Any(s => p.ProcessName.Contains(s, StringComparison.OrdinalIgnoreCase))).ToList();
+            SuspiciousPatterns.Contains(p.ProcessName, StringComparer.OrdinalIgnoreCase)).ToList();
         Assert.Empty(others);
 
         var (ok, message) = SecurityFixService.Fix(item);
         Assert.True(ok);
         Assert.Contains("xmrig", message);
         Assert.True(miner.WaitForExit(3000));
+        Assert.DoesNotContain("warzonegame", message);
+        Assert.False(game.HasExited);
     }
 }

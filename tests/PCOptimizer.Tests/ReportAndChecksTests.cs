@@ -25,6 +25,30 @@ public class ReportAndChecksTests
     }
 
     [Fact]
+    public void AccountCheck_WarnsOnlyWhenGuestAccountIsActive()
+    {
+        using var env = new TempEnvironment();
+        // A stand-in for Windows' "net" that prints the usual fields of "net user guest".
+        var net = Path.Combine(env.Root, "bin", "net");
+        void WriteNet(string active) => env.WriteFile(net, System.Text.Encoding.UTF8.GetBytes(
+            $"#!/bin/sh\nprintf 'User name  Guest\\nAccount active  {active}\\nPassword required  No\\nUser may change password  Yes\\n'\n"));
+        WriteNet("Yes");
+        File.SetUnixFileMode(net, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        var path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(net) + ":" + path);
+        try
+        {
+            var active = SecurityService.CheckPasswordPolicy();
+            Assert.Equal(SecurityStatus.Warning, active.Status);
+            Assert.Contains("Guest", active.Detail);
+
+            WriteNet("No");
+            Assert.Equal(SecurityStatus.Safe, SecurityService.CheckPasswordPolicy().Status);
+        }
+        finally { Environment.SetEnvironmentVariable("PATH", path); }
+    }
+
+    [Fact]
     public void DriverSummary_CountsUnsignedAlsoAsProblem()
     {
         var drivers = new List<DriverInfoItem>
