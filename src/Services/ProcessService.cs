@@ -115,7 +115,7 @@ public static class ProcessService
             if (pid == selfPid || (launcherPid.HasValue && pid == launcherPid.Value)) { skipped++; continue; }
             try
             {
-                var proc = Process.GetProcessById(pid);
+                using var proc = Process.GetProcessById(pid);
                 // Kill 직전 프로세스 이름으로 재분류 - 스캔 중 PID 재사용 방어
                 var reclassified = SmartFilter.Classify(proc.ProcessName + ".exe", pid);
                 if (reclassified != ProcessClassification.Safe)

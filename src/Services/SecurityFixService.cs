@@ -154,9 +154,9 @@ namespace PCOptimizer.Services
             {
                 var (code1, _) = RunCmd("sc", "config wuauserv start= auto");
                 var (code2, _) = RunCmd("sc", "start wuauserv");
-                // Either step succeeding counts. For example, if config fails but start returns 0,
-                // the service is still reported as started.
-                if (code2 == 0 || code1 == 0)
+                // Only a successful start counts. The start type is set to auto first; if starting
+                // fails, the settings page is opened instead.
+                if (code2 == 0)
                     return (true, "Windows 업데이트 서비스를 시작했습니다.");
 
                 // 설정 창으로 이동

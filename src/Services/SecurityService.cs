@@ -201,18 +201,19 @@ public static class SecurityService
             using var key = Registry.LocalMachine.OpenSubKey(
                 @"SOFTWARE\Microsoft\Windows\CurrentVersion\Policies\System");
             // A missing EnableLUA counts as 0 and gives Danger. A missing
-            // ConsentPromptBehaviorAdmin defaults to 5 and is shown as the high level.
+            // ConsentPromptBehaviorAdmin defaults to 5, the Windows default, shown as "보통".
             var enableLUA = (int)(key?.GetValue("EnableLUA") ?? 0);
             var consentBehavior = (int)(key?.GetValue("ConsentPromptBehaviorAdmin") ?? 5);
 
             if (enableLUA == 1)
             {
-                // Values 0 and 1 give Warning, 2 to 4 show "보통", and 5 or above shows "높음".
-                if (consentBehavior >= 2)
+                // Value 0 (no prompt) gives Warning, 1 and 2 (prompt on the secure desktop) show
+                // "높음", and 3 or above shows "보통".
+                if (consentBehavior >= 1)
                 {
                     item.Status = SecurityStatus.Safe;
                     item.Description = "UAC가 활성화되어 있습니다";
-                    item.Detail = consentBehavior >= 5 ? "알림 수준: 높음" : "알림 수준: 보통";
+                    item.Detail = consentBehavior <= 2 ? "알림 수준: 높음" : "알림 수준: 보통";
                 }
                 else
                 {
@@ -252,8 +253,10 @@ public static class SecurityService
             var output = proc.StandardOutput.ReadToEnd();
             proc.WaitForExit(5000);
 
-            // Running state is detected only by the text "RUNNING" in sc's output.
-            bool isRunning = output.Contains("RUNNING");
+            // Running state is detected by the text "RUNNING" in sc's output. A demand-start
+            // service (Start = 3) that is idle counts as running too: Windows starts it on demand.
+            using var svcKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\wuauserv");
+            bool isRunning = output.Contains("RUNNING") || svcKey?.GetValue("Start") is 3;
 
             // 자동 업데이트 설정 확인
             using var auKey = Registry.LocalMachine.OpenSubKey(

@@ -33,7 +33,8 @@ public class ReportAndChecksTests
         void WriteNet(string active) => env.WriteFile(net, System.Text.Encoding.UTF8.GetBytes(
             $"#!/bin/sh\nprintf 'User name  Guest\\nAccount active  {active}\\nPassword required  No\\nUser may change password  Yes\\n'\n"));
         WriteNet("Yes");
-        File.SetUnixFileMode(net, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        if (!OperatingSystem.IsWindows())
+            File.SetUnixFileMode(net, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
         var path = Environment.GetEnvironmentVariable("PATH");
         Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(net) + ":" + path);
         try
