@@ -167,7 +167,9 @@ public partial class DashboardView : UserControl
         // Cleared so the "optimization complete" description is not shown during or after a run
         // that doesn't finish.
         _optimizedRecently = false;
-        _optCts = new CancellationTokenSource();
+        // The run keeps its own token: a later run replaces _optCts, and this one must still see
+        // its own cancellation.
+        var ct = (_optCts = new CancellationTokenSource()).Token;
         QuickOptBtn.IsEnabled = false;
 
         // Capture score before optimization
@@ -200,15 +202,16 @@ public partial class DashboardView : UserControl
         catch { safePids = new List<int>(); }
 
         await progressTask0;
-        CompleteStep(0, $"{safePids.Count}개 대상 발견");
-
         // OptCancel_Click has already hidden the overlay and re-enabled the button, so returning
-        // here leaves the UI consistent. The same check is repeated between stages.
-        if (_optCts?.IsCancellationRequested == true) return;
+        // here leaves the UI consistent. The same check is repeated after each stage, before it
+        // is marked complete, so a cancelled run never touches a later run's overlay.
+        if (ct.IsCancellationRequested) return;
+        CompleteStep(0, $"{safePids.Count}개 대상 발견");
 
         // Step 1: Kill processes
         ActivateStep(1, "불필요한 프로세스 정리 중...", $"{safePids.Count}개 프로세스를 안전하게 종료합니다");
         var progressTask1 = AnimateProgress(15, 40, 1200);
+        bool killFailed = false;
         try
         {
             // safePids is non-null here: both the try and the catch assign it.
@@ -216,16 +219,16 @@ public partial class DashboardView : UserControl
             killed = k;
             memFreed = mf;
         }
-        catch { }
+        catch { killFailed = true; }
 
         await progressTask1;
-        CompleteStep(1, killed > 0 ? $"{killed}개 종료 · {FormatHelper.FormatBytes(memFreed)}" : "정리 대상 없음");
-
-        if (_optCts?.IsCancellationRequested == true) return;
+        if (ct.IsCancellationRequested) return;
+        CompleteStep(1, killFailed ? "정리 실패" : killed > 0 ? $"{killed}개 종료 · {FormatHelper.FormatBytes(memFreed)}" : "정리 대상 없음");
 
         // Step 2: Clean files
         ActivateStep(2, "임시 파일 정리 중...", "Windows 임시 파일, 로그, 크래시 덤프를 삭제합니다");
         var progressTask2 = AnimateProgress(40, 70, 1400);
+        bool cleanFailed = false;
         try
         {
             (deleted, diskFreed, _) = await Task.Run(() =>
@@ -237,29 +240,29 @@ public partial class DashboardView : UserControl
                 return DiskCleanerService.CleanFiles(cats.SelectMany(c => c.Files).ToList());
             });
         }
-        catch { }
+        catch { cleanFailed = true; }
 
         await progressTask2;
-        CompleteStep(2, deleted > 0 ? $"{deleted}개 삭제 · {FormatHelper.FormatBytes(diskFreed)}" : "정리 대상 없음");
-
-        if (_optCts?.IsCancellationRequested == true) return;
+        if (ct.IsCancellationRequested) return;
+        CompleteStep(2, cleanFailed ? "정리 실패" : deleted > 0 ? $"{deleted}개 삭제 · {FormatHelper.FormatBytes(diskFreed)}" : "정리 대상 없음");
 
         // Step 3: Memory optimization
         ActivateStep(3, "메모리 최적화 중...", "시스템 메모리 캐시를 정리합니다");
         var p3 = AnimateProgress(70, 90, 800);
         await p3;
+        if (ct.IsCancellationRequested) return;
         CompleteStep(3, "완료");
-
-        if (_optCts?.IsCancellationRequested == true) return;
 
         // Step 4: Finalize & system score improvement
         ActivateStep(4, "최적화 마무리 중...", "시스템 상태를 최종 점검합니다");
         var p4 = AnimateProgress(90, 100, 500);
         await p4;
+        if (ct.IsCancellationRequested) return;
         CompleteStep(4, "완료");
 
         // A short pause so the 100% ring is visible before the completion panel replaces it.
         await Task.Delay(300);
+        if (ct.IsCancellationRequested) return;
 
         // Calculate & persist system score improvement
         int impBonus = 3;
@@ -321,6 +324,9 @@ public partial class DashboardView : UserControl
 
     private async Task AnimateProgress(int from, int to, int durationMs)
     {
+        // Taken when the stage starts, so a stage of a cancelled run stops even after a new run
+        // has replaced _optCts.
+        var cts = _optCts;
         int steps = to - from;
         // Guards the division below. With from ≥ to nothing is drawn.
         if (steps <= 0) return;
@@ -331,7 +337,7 @@ public partial class DashboardView : UserControl
         // stage's end value, which is drawn twice.
         for (int pct = from; pct <= to; pct++)
         {
-            if (_optCts?.IsCancellationRequested == true) return;
+            if (cts?.IsCancellationRequested == true) return;
             OptPercent.Text = $"{pct}%";
             DrawOptRing(pct / 100f, AccentBrush);
 

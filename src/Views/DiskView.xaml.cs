@@ -59,7 +59,9 @@ public partial class DiskView : UserControl
     {
         ScanBtn.Content = "  ⟳  스캔 중...";
         ScanBtn.IsEnabled = false;
-        ResultBanner.Visibility = Visibility.Collapsed;
+        // Only a scan from the scan button hides the banner, so the rescan after cleaning keeps
+        // its result shown.
+        if (sender == ScanBtn) ResultBanner.Visibility = Visibility.Collapsed;
 
         for (var i = 0; i < _categories.Count; i++)
         {

@@ -18,6 +18,8 @@ public partial class NetworkMonitorView : UserControl
             // The first refresh finishes before the timer exists, so no tick runs before the
             // initial values are shown.
             await UpdateAsync();
+            // Unloaded may have run during the first refresh; the next Loaded starts the timer then.
+            if (!IsLoaded) return;
             _timer = new System.Windows.Threading.DispatcherTimer { Interval = TimeSpan.FromSeconds(2) };
             // Errors are swallowed because an exception escaping this async void handler would
             // reach the dispatcher; the timer keeps ticking after a failed refresh.
@@ -63,10 +65,10 @@ public partial class NetworkMonitorView : UserControl
         }
 
         // 포트
-        if (PortsPanel.Children.Count != ports.Count)
+        if (!PortsPanel.Children.OfType<Border>().Select(b => ((TextBlock)b.Child).Text).SequenceEqual(ports.Select(p => p.ToString())))
         {
-            // Badges are rebuilt only when the number of listening ports changes, so a list with
-            // the same count keeps its existing badges.
+            // Badges are rebuilt only when the listening ports change, so an unchanged list keeps
+            // its existing badges.
             PortsPanel.Children.Clear();
             foreach (var port in ports)
             {

@@ -28,7 +28,9 @@ public partial class ProcessView : UserControl
 
         ScanBtn.Content = "  ⟳  스캔 중...";
         ScanBtn.IsEnabled = false;
-        ResultBanner.Visibility = Visibility.Collapsed;
+        // Only a scan from the scan button hides the banner, so the rescan after ending processes
+        // keeps their result shown.
+        if (sender == ScanBtn) ResultBanner.Visibility = Visibility.Collapsed;
 
         try
         {
@@ -138,6 +140,7 @@ public partial class ProcessView : UserControl
                 ProcessService.KillProcesses(selected));
 
             ResultTitle.Text = "프로세스 정리 완료";
+            ResultTitle.Foreground = (System.Windows.Media.Brush)FindResource("Success");
             ResultDetail.Text = $"{killed}개 종료  ·  메모리 {FormatHelper.FormatBytes(memoryFreed)} 확보  ·  건너뜀: {skipped}개";
             ResultBanner.Visibility = Visibility.Visible;
         }

@@ -60,7 +60,9 @@ namespace PCOptimizer.Views
             _isScanning = true;
             ScanBtn.Content = "  ⟳  스캔 중...";
             ScanBtn.IsEnabled = false;
-            ResultBanner.Visibility = Visibility.Collapsed;
+            // Only a scan from the scan button hides the banner; the rescan after an action keeps
+            // its result shown.
+            if (sender == ScanBtn) ResultBanner.Visibility = Visibility.Collapsed;
             try
             {
                 // Listing runs on a worker thread so the UI stays responsive; the mapping below
@@ -152,7 +154,7 @@ namespace PCOptimizer.Views
         }
 
         /// <summary>
-        /// The banner stays visible until the next scan collapses it.
+        /// The banner stays visible until the next scan from the scan button collapses it.
         /// </summary>
         private void ShowResult(bool ok, string action, string msg)
         {

@@ -65,7 +65,9 @@ public partial class StartupView : UserControl
     {
         ScanBtn.Content = "  ⟳  스캔 중...";
         ScanBtn.IsEnabled = false;
-        ResultBanner.Visibility = Visibility.Collapsed;
+        // Only a scan from the scan button hides the banner, so the rescan after a toggle keeps
+        // its result shown.
+        if (sender == ScanBtn) ResultBanner.Visibility = Visibility.Collapsed;
 
         try
         {

@@ -34,13 +34,13 @@ public partial class SystemReportView : UserControl
         {
             ResultPanel.Visibility = Visibility.Visible;
             ResultPath.Text = "저장 위치: " + result;
+            ResultPath.Foreground = (System.Windows.Media.Brush)FindResource("Success");
         }
         else
         {
             ResultPanel.Visibility = Visibility.Visible;
             ResultPath.Text = "오류: " + result;
-            // The error colour replaces the Success brush and is never reset, so a later
-            // successful run in this view also shows red text.
+            // The error colour replaces the Success brush until a later run saves successfully.
             ResultPath.Foreground = (System.Windows.Media.Brush)FindResource("Danger");
         }
         GenerateBtn.IsEnabled = true;

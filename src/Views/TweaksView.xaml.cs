@@ -119,9 +119,18 @@ public partial class TweaksView : UserControl
         // A null IsChecked counts as unchecked and therefore reverts.
         bool apply = cb.IsChecked == true;
 
-        // On failure the checkbox keeps its new state; only the banner reports the error.
         var (ok, msg) = await Task.Run(() =>
             apply ? SystemTweakService.ApplyTweak(key) : SystemTweakService.RevertTweak(key));
+
+        // On failure the checkbox goes back to its old state, without applying or reverting again.
+        if (!ok)
+        {
+            cb.Checked -= ToggleTweak;
+            cb.Unchecked -= ToggleTweak;
+            cb.IsChecked = !apply;
+            cb.Checked += ToggleTweak;
+            cb.Unchecked += ToggleTweak;
+        }
 
         string action = apply ? "적용" : "복원";
         ResultText.Text = ok ? $"설정 {action} 완료: {msg}" : $"실패: {msg}";
