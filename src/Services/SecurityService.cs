@@ -65,8 +65,8 @@ public static class SecurityService
             using var searcher = new ManagementObjectSearcher(@"root\SecurityCenter2",
                 "SELECT * FROM AntiVirusProduct");
             var results = searcher.Get();
-            bool anyActive = false;
-            bool anyRealtime = false;
+            bool defenderActive = false;
+            bool otherActive = false;
             var productNames = new List<string>();
 
             foreach (ManagementObject mo in results)
@@ -78,18 +78,18 @@ public static class SecurityService
                 if (isActive)
                 {
                     productNames.Add(name);
-                    // Microsoft products set anyActive and all others set anyRealtime. Both flags
-                    // lead to the same Safe result below, so the split only matters if that branch
-                    // changes.
+                    // Microsoft products set defenderActive and all others set otherActive. Both
+                    // flags lead to the same Safe result below, so the split only matters if that
+                    // branch changes.
                     if (name.Contains("Defender", StringComparison.OrdinalIgnoreCase) ||
                         name.Contains("Microsoft", StringComparison.OrdinalIgnoreCase))
-                        anyActive = true;
+                        defenderActive = true;
                     else
-                        anyRealtime = true;
+                        otherActive = true;
                 }
             }
 
-            if (anyActive || anyRealtime)
+            if (defenderActive || otherActive)
             {
                 item.Status = SecurityStatus.Safe;
                 item.Description = "실시간 보호가 활성화되어 있습니다";
@@ -449,13 +449,13 @@ public static class SecurityService
     private static bool IsRandomName(string name)
     {
         // 자음이 4개 이상 연속되면 랜덤 이름으로 간주
-        int constants = 0;
+        int consonants = 0;
         var vowels = new HashSet<char> { 'a', 'e', 'i', 'o', 'u' };
         foreach (var c in name.ToLower())
         {
-            if (char.IsLetter(c) && !vowels.Contains(c)) constants++;
-            else constants = 0;
-            if (constants >= 4) return true;
+            if (char.IsLetter(c) && !vowels.Contains(c)) consonants++;
+            else consonants = 0;
+            if (consonants >= 4) return true;
         }
         return false;
     }
@@ -528,7 +528,7 @@ public static class SecurityService
         // An unquoted command is cut at its first space, so an unquoted path containing a space
         // comes back truncated.
         var path = spaceIdx > 0 ? command.Substring(0, spaceIdx) : command;
-        // .exe가 without extension일 수 있음
+        // 확장자 .exe 없이 적혀 있을 수 있음
         if (!path.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) && File.Exists(path + ".exe"))
             return path + ".exe";
         return path;
@@ -645,8 +645,8 @@ public static class SecurityService
                     {
                         try
                         {
-                            using var proc2 = Process.GetProcessById(pid);
-                            processName = proc2.ProcessName;
+                            using var owner = Process.GetProcessById(pid);
+                            processName = owner.ProcessName;
                         }
                         catch { processName = "Unknown"; }
                         pidNameCache[pid] = processName;
@@ -701,20 +701,20 @@ public static class SecurityService
 
             // CBS 로그 수정 시각으로 최근 SFC 실행 여부 확인
             string sfcLog = Path.Combine(windowsDir, "Logs", "CBS", "CBS.log");
-            bool bFullCorruption = false;
+            bool sfcRecentlyRun = false;
             if (File.Exists(sfcLog))
             {
                 var lastModified = File.GetLastWriteTime(sfcLog);
                 // A CBS log written within the last 30 days only adds a note to Detail. It never
                 // changes the status.
-                bFullCorruption = (DateTime.Now - lastModified).TotalDays < 30;
+                sfcRecentlyRun = (DateTime.Now - lastModified).TotalDays < 30;
             }
 
             if (missing.Count == 0)
             {
                 item.Status = SecurityStatus.Safe;
                 item.Description = "핵심 시스템 파일이 모두 정상입니다";
-                item.Detail = $"검사 파일: {criticalFiles.Length}개" + (bFullCorruption ? " | SFC: 최근 실행됨" : "");
+                item.Detail = $"검사 파일: {criticalFiles.Length}개" + (sfcRecentlyRun ? " | SFC: 최근 실행됨" : "");
             }
             else
             {
