@@ -97,7 +97,7 @@ namespace PCOptimizer.Services
 
         private static (bool, string) FixFirewall()
         {
-            int fixed_ = 0;
+            int enabledProfiles = 0;
             foreach (var profile in new[] { "DomainProfile", "StandardProfile", "PublicProfile" })
             {
                 try
@@ -109,16 +109,16 @@ namespace PCOptimizer.Services
                     // switched on. A non-DWORD value makes the cast throw, and the catch skips
                     // only that profile.
                     var val = (int)(key.GetValue("EnableFirewall") ?? 0);
-                    if (val == 0) { key.SetValue("EnableFirewall", 1, RegistryValueKind.DWord); fixed_++; }
+                    if (val == 0) { key.SetValue("EnableFirewall", 1, RegistryValueKind.DWord); enabledProfiles++; }
                 }
                 catch { }
             }
-            if (fixed_ > 0)
+            if (enabledProfiles > 0)
             {
                 // Runs after registry writes so the live firewall state matches them. A netsh
                 // failure here is ignored because the profile count already reflects the change.
                 try { RunCmd("netsh", "advfirewall set allprofiles state on"); } catch { }
-                return (true, $"방화벽 {fixed_}개 프로필 활성화 완료");
+                return (true, $"방화벽 {enabledProfiles}개 프로필 활성화 완료");
             }
 
             // netsh 사용 시도
@@ -152,11 +152,11 @@ namespace PCOptimizer.Services
         {
             try
             {
-                var (code1, _) = RunCmd("sc", "config wuauserv start= auto");
-                var (code2, _) = RunCmd("sc", "start wuauserv");
+                RunCmd("sc", "config wuauserv start= auto");
+                var (startCode, _) = RunCmd("sc", "start wuauserv");
                 // Only a successful start counts. The start type is set to auto first; if starting
                 // fails, the settings page is opened instead.
-                if (code2 == 0)
+                if (startCode == 0)
                     return (true, "Windows 업데이트 서비스를 시작했습니다.");
 
                 // 설정 창으로 이동

@@ -33,9 +33,9 @@ public static class SystemReportService
 
         onStatus?.Invoke("드라이버 정보 수집 중...");
         var drivers = DriverInfoService.GetDrivers();
-        // Only the total, outdated and problem counts are rendered; the signed count is unpacked
-        // but not shown.
-        var (totalDrv, outdatedDrv, signedDrv, problemDrv) = DriverInfoService.GetSummary(drivers);
+        // Only the total, outdated and problem counts are rendered; the unsigned count is
+        // unpacked but not shown.
+        var (totalDrv, outdatedDrv, unsignedDrv, problemDrv) = DriverInfoService.GetSummary(drivers);
 
         onStatus?.Invoke("시작프로그램 정보 수집 중...");
         var startupItems = StartupService.ListStartupItems();

@@ -477,7 +477,7 @@ public partial class SecurityView : UserControl
         if (fixable.Count == 0) return;
 
         FixAllBtn.IsEnabled = false;
-        int fixed_count = 0;
+        int fixedCount = 0;
         int failed = 0;
         var messages = new List<string>();
 
@@ -488,13 +488,13 @@ public partial class SecurityView : UserControl
             StatusText.Text = $"해결 중: {item.Title}...";
 
             var (success, message) = await Task.Run(() => SecurityFixService.Fix(item));
-            if (success) { fixed_count++; messages.Add($"✓ {item.Title}"); }
+            if (success) { fixedCount++; messages.Add($"✓ {item.Title}"); }
             else { failed++; messages.Add($"✕ {item.Title}: {message}"); }
 
             await Task.Delay(300);
         }
 
-        StatusText.Text = $"전체 해결 완료: {fixed_count}개 성공, {failed}개 실패";
+        StatusText.Text = $"전체 해결 완료: {fixedCount}개 성공, {failed}개 실패";
 
         await Task.Delay(1500);
 
