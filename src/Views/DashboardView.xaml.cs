@@ -248,15 +248,13 @@ public partial class DashboardView : UserControl
 
         // Step 3: Memory optimization
         ActivateStep(3, "메모리 최적화 중...", "시스템 메모리 캐시를 정리합니다");
-        var p3 = AnimateProgress(70, 90, 800);
-        await p3;
+        await AnimateProgress(70, 90, 800);
         if (ct.IsCancellationRequested) return;
         CompleteStep(3, "완료");
 
         // Step 4: Finalize & system score improvement
         ActivateStep(4, "최적화 마무리 중...", "시스템 상태를 최종 점검합니다");
-        var p4 = AnimateProgress(90, 100, 500);
-        await p4;
+        await AnimateProgress(90, 100, 500);
         if (ct.IsCancellationRequested) return;
         CompleteStep(4, "완료");
 

@@ -110,7 +110,7 @@ public partial class DriverInfoView : UserControl
                 Margin = new Thickness(0, 0, 0, 3)
             };
 
-            var grid = new DockPanel();
+            var dock = new DockPanel();
 
             var statusStack = new StackPanel { Orientation = Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Center };
             // Every card gets exactly one of problem or normal; outdated and unsigned badges are
@@ -128,7 +128,7 @@ public partial class DriverInfoView : UserControl
             // The badge stack is docked right before the info stack is added, so the info stack
             // fills the remaining width and its text trims instead of pushing badges off.
             DockPanel.SetDock(statusStack, Dock.Right);
-            grid.Children.Add(statusStack);
+            dock.Children.Add(statusStack);
 
             var infoStack = new StackPanel();
             infoStack.Children.Add(new TextBlock
@@ -148,9 +148,9 @@ public partial class DriverInfoView : UserControl
                 Foreground = (Brush)FindResource("TextSecondary"),
                 TextTrimming = TextTrimming.CharacterEllipsis
             });
-            grid.Children.Add(infoStack);
+            dock.Children.Add(infoStack);
 
-            card.Child = grid;
+            card.Child = dock;
             DriverPanel.Children.Add(card);
         }
 

@@ -93,9 +93,7 @@ public partial class PrivacyView : UserControl
                 DockPanel.SetDock(cb, Dock.Left);
                 dock.Children.Add(cb);
 
-                // Item1 is the byte size, Item2 the file count, and Item3 the path list kept for
-                // cleaning.
-                var size = new TextBlock { Text = $"{FormatHelper.FormatBytes(info.Item1)} ({info.Item2}개)", FontFamily = new System.Windows.Media.FontFamily("맑은 고딕"), FontSize = 11, Foreground = info.Item1 > 0 ? (Brush)FindResource("Warning") : (Brush)FindResource("TextDisabled"), VerticalAlignment = VerticalAlignment.Center };
+                var size = new TextBlock { Text = $"{FormatHelper.FormatBytes(info.Bytes)} ({info.Count}개)", FontFamily = new System.Windows.Media.FontFamily("맑은 고딕"), FontSize = 11, Foreground = info.Bytes > 0 ? (Brush)FindResource("Warning") : (Brush)FindResource("TextDisabled"), VerticalAlignment = VerticalAlignment.Center };
                 DockPanel.SetDock(size, Dock.Right);
                 dock.Children.Add(size);
 
@@ -103,7 +101,7 @@ public partial class PrivacyView : UserControl
 
                 card.Child = dock;
                 ContentPanel.Children.Add(card);
-                _winData.Add((name, cb, info.Item3));
+                _winData.Add((name, cb, info.Paths));
             }
         }
 

@@ -75,7 +75,7 @@ public partial class RestorePointView : UserControl
                 Margin = new Thickness(0, 0, 0, 4)
             };
 
-            var grid = new DockPanel();
+            var dock = new DockPanel();
 
             // Type badge
             var typeBadge = new Border
@@ -97,7 +97,7 @@ public partial class RestorePointView : UserControl
             // space with the last child, so the badge sits on the right and the text takes the
             // rest.
             DockPanel.SetDock(typeBadge, Dock.Right);
-            grid.Children.Add(typeBadge);
+            dock.Children.Add(typeBadge);
 
             var textPanel = new StackPanel();
 
@@ -135,9 +135,9 @@ public partial class RestorePointView : UserControl
             textPanel.Children.Add(descText);
             textPanel.Children.Add(infoSp);
 
-            grid.Children.Add(textPanel);
+            dock.Children.Add(textPanel);
 
-            card.Child = grid;
+            card.Child = dock;
             ListPanel.Children.Add(card);
         }
     }

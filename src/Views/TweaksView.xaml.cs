@@ -55,7 +55,7 @@ public partial class TweaksView : UserControl
                 Margin = new Thickness(0, 0, 0, 4)
             };
 
-            var grid = new DockPanel();
+            var dock = new DockPanel();
 
             // One-shot tweaks have no reversible state, so they get a run button instead of a
             // checkbox.
@@ -71,7 +71,7 @@ public partial class TweaksView : UserControl
                 };
                 btn.Click += OneShotClick;
                 DockPanel.SetDock(btn, Dock.Right);
-                grid.Children.Add(btn);
+                dock.Children.Add(btn);
             }
             else
             {
@@ -88,27 +88,27 @@ public partial class TweaksView : UserControl
                 cb.Checked += ToggleTweak;
                 cb.Unchecked += ToggleTweak;
                 DockPanel.SetDock(cb, Dock.Right);
-                grid.Children.Add(cb);
+                dock.Children.Add(cb);
             }
 
-            var text = new StackPanel();
-            text.Children.Add(new TextBlock
+            var textPanel = new StackPanel();
+            textPanel.Children.Add(new TextBlock
             {
                 Text = t.Label,
                 FontFamily = new FontFamily("맑은 고딕"),
                 FontSize = 13, FontWeight = FontWeights.SemiBold,
                 Foreground = (System.Windows.Media.Brush)FindResource("TextPrimary")
             });
-            text.Children.Add(new TextBlock
+            textPanel.Children.Add(new TextBlock
             {
                 Text = t.Description,
                 FontFamily = new FontFamily("맑은 고딕"),
                 FontSize = 11,
                 Foreground = (System.Windows.Media.Brush)FindResource("TextSecondary")
             });
-            grid.Children.Add(text);
+            dock.Children.Add(textPanel);
 
-            card.Child = grid;
+            card.Child = dock;
             TweakPanel.Children.Add(card);
         }
     }
