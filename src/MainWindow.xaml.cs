@@ -25,7 +25,7 @@ public partial class MainWindow : Window
         {
             // The splash is created in Loaded, so the window is already visible while the data
             // below is gathered off the UI thread.
-            _splash = new Views.SplashOverlay();
+            _splash = new SplashOverlay();
             SplashArea.Content = _splash;
 
             // 1. CPU 카운터 웜업

@@ -1,6 +1,5 @@
 using System.Windows.Threading;
 using PCOptimizer.Models;
-using PCOptimizer.Services;
 using PCOptimizer.Helpers;
 
 namespace PCOptimizer.Services;

@@ -33,10 +33,6 @@ public static class DiskCleanerService
     /// </summary>
     public static List<CleanupCategory> GetCategories()
     {
-        var tempPath = Path.GetTempPath();
-        var winDir = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
-        var localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-
         return
         [
             new() { Key = "windows_temp", Label = "Windows 임시 파일" },
@@ -165,8 +161,7 @@ public static class DiskCleanerService
                 foreach (var pattern in filePatterns)
                 {
                     // The pattern also applies in every subfolder below the scan directory.
-                    var options = SearchOption.AllDirectories;
-                    foreach (var f in Directory.EnumerateFiles(scanDir, pattern, options))
+                    foreach (var f in Directory.EnumerateFiles(scanDir, pattern, SearchOption.AllDirectories))
                     {
                         try
                         {

@@ -57,7 +57,7 @@ public static class ProcessService
                 bool hasWindow    = proc.MainWindowHandle != IntPtr.Zero;
                 bool isUserSession = proc.SessionId != 0; // Session 0 = 서비스/시스템 세션
 
-                var info = new PCOptimizer.Models.ProcessInfo
+                var info = new ProcessInfo
                 {
                     Pid            = proc.Id,
                     Name           = proc.ProcessName,
