@@ -22,12 +22,12 @@ public static class RestorePointService
                     SequenceNumber = Convert.ToInt32(obj["SequenceNumber"]),
                     Description    = obj["Description"]?.ToString() ?? "",
                 };
-                var ct = obj["CreationTime"]?.ToString() ?? "";
+                var creationText = obj["CreationTime"]?.ToString() ?? "";
                 // WMI datetimes start with yyyyMMddHHmmss. Shorter strings are not parsed and
                 // CreationTime keeps its default.
-                if (ct.Length >= 14)
+                if (creationText.Length >= 14)
                 {
-                    try { rp.CreationTime = ManagementDateTimeConverter.ToDateTime(ct); }
+                    try { rp.CreationTime = ManagementDateTimeConverter.ToDateTime(creationText); }
                     catch { rp.CreationTime = DateTime.MinValue; }
                 }
                 var typeVal = Convert.ToInt32(obj["RestorePointType"]);
